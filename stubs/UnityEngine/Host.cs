@@ -30,7 +30,8 @@ namespace UnityEngine
         public static IReadOnlyList<GameObject> Objects => Live;
 
         /// <summary>
-        /// Starts the application afresh on this thread, at the named scene.
+        /// Starts the application afresh at the named scene. The thread that runs the frames is the
+        /// main loop, where awaited code resumes.
         /// </summary>
         public static void Start(string scene)
         {
@@ -44,6 +45,7 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime)
         {
+            SynchronizationContext.SetSynchronizationContext(Loop);
             Time.deltaTime = deltaTime;
             List<MonoBehaviour> behaviours = Behaviours();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.Started && !b.gameObject.Doomed))
@@ -65,6 +67,7 @@ namespace UnityEngine
         /// </summary>
         public static void Quit()
         {
+            SynchronizationContext.SetSynchronizationContext(Loop);
             Behaviours().ForEach(b => b.Call("OnApplicationQuit"));
             DateTime until = DateTime.UtcNow.AddSeconds(5);
             while (Loop.Pending > 0 && DateTime.UtcNow < until)
