@@ -26,10 +26,9 @@ namespace App.Creatures
         {
             if (FollowParticipation != -1)
             {
-                // GetIndexOfPlayer throws for an unknown id, so the null check never catches a
-                // player who has left.
+                // A player who has left is no longer found, and the wolf stays where it is.
                 Participation participation =
-                    Room.Instance.participations[Room.Instance.GetIndexOfPlayer(FollowParticipation)];
+                    Room.Instance.participations.Find(p => p.Id == FollowParticipation);
                 if (participation != null)
                 {
                     Vector2 currentPosition = new Vector2(X, Y);

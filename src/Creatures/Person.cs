@@ -1,12 +1,14 @@
 using App.Global;
 using App.Items;
 using App.Utils;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace App.Creatures
 {
     public class Person : Creature
     {
+        [JsonConverter(typeof(ItemConverter))]
         public Item RightHandItem { get; set; }
         
         public Person(float x, float y, double life, Item rightHandItem) : base(x, y, life, "Chaperon", TriggerType.Permanently)

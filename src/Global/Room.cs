@@ -143,7 +143,9 @@ namespace App.Global
                 
                 return;
             }
-                
+            
+            // The kept Room goes with the failed connect, so that the next Play scene's Room starts.
+            Destroy(gameObject);
             SceneManager.LoadScene("Menu");
         }
 
@@ -303,10 +305,7 @@ namespace App.Global
         
         public void FixCameraOnParticipation(Participation participation)
         {
-            // This adds another PlayerMovement on every call, and FindFirstObjectByType may return
-            // a different instance than the one just added.
-            participation.Person.GameObject.AddComponent<PlayerMovement>();
-            FindFirstObjectByType<PlayerMovement>().SetRoom(this);
+            participation.Person.GameObject.AddComponent<PlayerMovement>().SetRoom(this);
 
             cinemachineCamera = FindFirstObjectByType<CinemachineCamera>();
             cinemachineCamera.LookAt = participation.Person.GameObject.transform;
