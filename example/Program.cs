@@ -32,7 +32,7 @@ while (frames > 0 || !commands.IsCompleted)
     if (frames == 0)
     {
         Host.Held.Clear();
-        if (commands.TryTake(out string line) && !Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)))
+        if (commands.TryTake(out string line) && !Run(line))
         {
             break;
         }
@@ -48,42 +48,47 @@ while (frames > 0 || !commands.IsCompleted)
 }
 Host.Quit();
 
-bool Run(string[] words)
+bool Run(string line)
 {
-    switch (words.Length > 0 ? words[0] : "")
+    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    try
     {
-        case "type":
-            foreach (char c in string.Join(' ', words[1..]))
-            {
-                UnityEngine.Object.FindFirstObjectByType<TMP_InputField>().text += c;
-            }
-            break;
-        case "click":
-            GameObject.Find(words[1]).GetComponent<Button>().onClick.Invoke();
-            break;
-        case "hold":
-            Host.Held.Add(Enum.Parse<KeyCode>(words[1], true));
-            frames = int.Parse(words[2]);
-            break;
-        case "press":
-            Host.Press(Enum.Parse<KeyCode>(words[1], true));
-            break;
-        case "wait":
-            frames = int.Parse(words[1]);
-            break;
-        case "look":
-            foreach (GameObject o in Host.Objects)
-            {
-                string text = o.GetComponent<TMP_Text>()?.text ?? o.GetComponent<TMP_InputField>()?.text;
-                Console.WriteLine($"  {o.name} {o.transform.position}{(text == null ? "" : $" \"{text}\"")}");
-            }
-            break;
-        case "quit":
-            return false;
-        default:
-            Console.WriteLine("type TEXT | click Create|Join | hold KEY FRAMES | press KEY | wait FRAMES | look | quit");
-            break;
+        switch (words[0])
+        {
+            case "type":
+                foreach (char c in string.Join(' ', words[1..]))
+                {
+                    UnityEngine.Object.FindFirstObjectByType<TMP_InputField>().text += c;
+                }
+                return true;
+            case "click":
+                GameObject.Find(words[1]).GetComponent<Button>().onClick.Invoke();
+                return true;
+            case "hold":
+                Host.Held.Add(Enum.Parse<KeyCode>(words[1], true));
+                frames = int.Parse(words[2]);
+                return true;
+            case "press":
+                Host.Press(Enum.Parse<KeyCode>(words[1], true));
+                return true;
+            case "wait":
+                frames = int.Parse(words[1]);
+                return true;
+            case "look":
+                foreach (GameObject o in Host.Objects)
+                {
+                    string text = o.GetComponent<TMP_Text>()?.text ?? o.GetComponent<TMP_InputField>()?.text;
+                    Console.WriteLine($"  {o.name} {o.transform.position}{(text == null ? "" : $" \"{text}\"")}");
+                }
+                return true;
+            case "quit":
+                return false;
+        }
     }
+    catch (Exception e) when (e is IndexOutOfRangeException or ArgumentException or FormatException or NullReferenceException)
+    {
+    }
+    Console.WriteLine("type TEXT | click Create|Join | hold KEY FRAMES | press KEY | wait FRAMES | look | quit");
     return true;
 }
 

@@ -91,7 +91,6 @@ namespace UnityEngine.Networking
 
         public enum Result
         {
-            InProgress,
             Success,
             ConnectionError,
             ProtocolError
