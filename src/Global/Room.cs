@@ -143,7 +143,7 @@ namespace App.Global
                 
                 return;
             }
-            
+                
             // The kept Room goes with the failed connect, so that the next Play scene's Room starts.
             Destroy(gameObject);
             SceneManager.LoadScene("Menu");

@@ -23,7 +23,7 @@ namespace App.Services
         /// <summary>
         /// The least time between two restricted messages.
         /// </summary>
-        public static TimeSpan RestrictedInterval { get; set; } = TimeSpan.FromMilliseconds(100);
+        private static readonly TimeSpan RestrictedInterval = TimeSpan.FromMilliseconds(100);
 
         private readonly string _channel;
         private readonly ClientWebSocket _socket = new();

@@ -6,7 +6,9 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
 
-GameServer.Create(args.FirstOrDefault() ?? "http://localhost:5080").Run();
+string url = args.FirstOrDefault() ?? "http://localhost:5080";
+Console.WriteLine($"Stand-in game server and Pusher service on {url}");
+GameServer.Create(url).Run();
 
 public class GameServer
 {
