@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using App.Buildings;
 using App.Creatures;
 using App.Games;
@@ -16,6 +17,8 @@ namespace Tests
     public class JobTests : Play
     {
         private static Wolf Wolf => Room.Instance.Game.Creatures.OfType<Wolf>().SingleOrDefault();
+
+        private static Chest Chest => (Chest)Room.Instance.Game.Buildings[0];
 
         [Fact]
         public void FirstStartRegistersOnceAndRequestsCarryTheToken()
@@ -89,7 +92,13 @@ namespace Tests
             other.SendRoom(game);
             Until(() => !Names.Contains("Sword(Clone)"));
 
+            // Two departures in the same frame each remove their own player.
+            var third = new Other(Token);
+            Until(() => third.InGame != null);
             other.Send("event-disconnect");
+            third.Send("event-disconnect");
+            // Both arrive before the next frame runs.
+            Thread.Sleep(200);
             Until(() => Room.Instance.participations.Count == 1);
             Assert.DoesNotContain("Chaperon-sword(Clone)", Names);
         }
@@ -129,15 +138,21 @@ namespace Tests
         }
 
         [Fact]
-        public void ChestHandsOverItsSwordOnceThenDoesNothing()
+        public void ChestHandsOverItsSwordOnceToAnEmptyHandThenDoesNothing()
         {
             Create();
+            // The loose sword first: a full hand leaves the chest's sword in it.
+            Frames(21, KeyCode.D);
             Frames(20, KeyCode.S);
-            Frames(21, KeyCode.A);
-            var chest = (Chest)Room.Instance.Game.Buildings[0];
+            Frames(62, KeyCode.A);
+            Assert.Single(Chest.Items);
+
+            Press(KeyCode.P);
+            Frames(1, KeyCode.A);
             Assert.IsType<Sword>(Me.RightHandItem);
-            Assert.Empty(chest.Items);
+            Assert.Empty(Chest.Items);
             Assert.Equal("Chaperon-sword(Clone)", Me.GameObject.name);
+            Settle();
 
             Press(KeyCode.P);
             Frames(1, KeyCode.A);

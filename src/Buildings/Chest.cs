@@ -21,11 +21,11 @@ namespace App.Buildings
         }
         
         /// <summary>
-        /// An empty chest does nothing and sends no updates.
+        /// An empty chest, or a player whose hand is full, does nothing and sends no updates.
         /// </summary>
         public void TakeFirstItem(Participation participation)
         {
-            if (Items.Count > 0)
+            if (Items.Count > 0 && participation.Person.RightHandItem == null)
             {
                 var item = this.Items[0];
                 // Removed before handing over, so the same item is never taken twice.

@@ -44,6 +44,8 @@ namespace App.Creatures
             {
                 IsFighting = false;
                 FollowParticipation = -1;
+                PrefabLoader.DestroyObject(GameObject);
+                GameObject = PrefabLoader.Clone(GetAssociatePrefab(), X, Y);
                 Room.Instance.SendRoomData(false);
             }
         }

@@ -221,11 +221,11 @@ namespace App.Global
 
         private void ReceivePusherMessageDisconnect(JObject message)
         {
-            // The index is captured now. If the list changes before the queued action runs, it can
-            // point to a different player.
-            int index = GetIndexOfPlayer(message["id"].ToObject<int>());
+            int playerId = message["id"].ToObject<int>();
             
+            // The index is looked up when the action runs, after the queued changes before it.
             ActionsQueue.Enqueue(() => {
+                int index = GetIndexOfPlayer(playerId);
                 Destroy(participations[index].Person.GameObject);
                 participations.RemoveAt(index);
             });
@@ -250,7 +250,11 @@ namespace App.Global
                 }, "/api/messages");
             }
             
-            await _pusherService.Disconnect();
+            // A connect that failed or has not finished has no Pusher service yet.
+            if (_pusherService != null)
+            {
+                await _pusherService.Disconnect();
+            }
         }
         
         public void UpdateGame(JObject data)
