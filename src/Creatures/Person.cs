@@ -61,16 +61,16 @@ namespace App.Creatures
             {
                 // Damage is fixed at 20 no matter the item's Strength. Base Item.Use returns
                 // false, so the item is dropped after one hit unless a subtype overrides it.
-                bool r = RightHandItem.Use();
+                bool isReusable = RightHandItem.Use();
                 Debug.Log($"Je tape, force : {20}");
                 victim.TakeDamage(20);
                 
-                if (!r)
+                if (!isReusable)
                 {
                     Debug.Log("No reusable");
                     RightHandItem = null;
                     Room.Instance.GetMyParticipation().PushPersonToData();
-                    SwithToBasicPrefab();
+                    SwitchToBasicPrefab();
                     Room.Instance.SendParticipationData(false);
                 }
                 else
@@ -110,7 +110,7 @@ namespace App.Creatures
             return true;
         }
 
-        public GameObject SwithToBasicPrefab()
+        public GameObject SwitchToBasicPrefab()
         {
             PrefabLoader.DestroyObject(GameObject);
             GameObject = PrefabLoader.Clone(GetAssociatePrefab(), X, Y);

@@ -30,32 +30,32 @@ namespace App.Global
             if (room == null) return;
             
             Participation myParticipation = room.GetMyParticipation();
-            bool check = false;
+            bool isMoving = false;
             Vector2 direction = Vector2.zero;
             
             if (Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.UpArrow))
             {
                 direction.y = 1f;
-                check = true;
+                isMoving = true;
             }
 
             // If opposite keys are held together, down overrides up and right overrides left.
             if (Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow))
             {
                 direction.y = -1f;
-                check = true;
+                isMoving = true;
             }
 
             if (Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow))
             {
                 direction.x = -1f;
-                check = true;
+                isMoving = true;
             }
 
             if (Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow))
             {
                 direction.x = 1f;
-                check = true;
+                isMoving = true;
             }
             
             if (Input.GetKeyDown(KeyCode.P))
@@ -64,7 +64,7 @@ namespace App.Global
             }
             
 
-            if (check)
+            if (isMoving)
             {
                 // Movement is not normalised, so diagonals move about 1.41 times faster. For
                 // example, 3 * 1.414 ≈ 4.24 units per second.

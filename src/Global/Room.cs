@@ -182,7 +182,7 @@ namespace App.Global
 
         public void SendPusherMessage(JObject message, bool isRestricted)
         {
-            _pusherService.OnPusherSended(message, isRestricted);
+            _pusherService.SendMessage(message, isRestricted);
         }
 
         private void ReceivePusherMessageRoom(JObject message)
@@ -351,7 +351,7 @@ namespace App.Global
                 ActionsQueue.Dequeue()();
             }
             
-            bool check = false;
+            bool hasStruck = false;
             
             if (isLoaded)
             {
@@ -363,9 +363,9 @@ namespace App.Global
                 {
                     // F strikes at most once per frame, and only at the first creature in the
                     // list, which is then checked for nearness.
-                    if (Input.GetKeyDown(KeyCode.F) && !check)
+                    if (Input.GetKeyDown(KeyCode.F) && !hasStruck)
                     {
-                        check = true;
+                        hasStruck = true;
                         if (creature.IsNearby(participation.Person.X, participation.Person.Y))
                         {
                             participation.Person.Hit(creature);

@@ -62,7 +62,7 @@ namespace App.Services
         /// interval and gives way to a newer one; the newest always goes out, before any
         /// unrestricted message that follows it.
         /// </summary>
-        public void OnPusherSended(JObject message, bool isRestricted)
+        public void SendMessage(JObject message, bool isRestricted)
         {
             if (!isRestricted)
             {
