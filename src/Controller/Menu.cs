@@ -25,7 +25,7 @@ namespace App.Controller
             // are kept.
             if (!string.IsNullOrEmpty(tokenInput.text) && !int.TryParse(input, out _))
             {
-                tokenInput.text = tokenInput.text.Substring(0, tokenInput.text.Length - 1);;
+                tokenInput.text = tokenInput.text.Substring(0, tokenInput.text.Length - 1);
             }
         }
 

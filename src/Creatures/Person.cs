@@ -62,7 +62,7 @@ namespace App.Creatures
                 // Damage is fixed at 20 no matter the item's Strength. Base Item.Use returns
                 // false, so the item is dropped after one hit unless a subtype overrides it.
                 bool isReusable = RightHandItem.Use();
-                Debug.Log($"Je tape, force : {20}");
+                Debug.Log("Je tape, force : 20");
                 victim.TakeDamage(20);
                 
                 if (!isReusable)
@@ -80,7 +80,7 @@ namespace App.Creatures
             }
             else
             {
-                Debug.Log($"Je tape, force : {1}");
+                Debug.Log("Je tape, force : 1");
                 victim.TakeDamage(1);
             }
         }
@@ -101,7 +101,7 @@ namespace App.Creatures
                 Room.Instance.SendParticipationData(false);
                 
                 PrefabLoader.DestroyObject(GameObject);
-                GameObject = PrefabLoader.Clone(GetAssociatePrefab(), -20, 12);
+                GameObject = PrefabLoader.Clone(GetAssociatePrefab(), X, Y);
                 Room.Instance.FixCameraOnParticipation(Room.Instance.GetMyParticipation());
 
                 return false;
